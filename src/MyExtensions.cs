@@ -1,0 +1,9 @@
+using PELVIREX;
+
+public static class MyExtensions
+{
+    public static string LangGet(string key)
+    {
+        return Lang.Get(key);
+    }
+}

@@ -1,0 +1,9 @@
+public class Noun
+{
+    public int pictogramIndex;
+
+    public Noun(int pictogramIndex)
+    {
+        this.pictogramIndex = pictogramIndex;
+    }
+}
