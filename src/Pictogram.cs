@@ -6,6 +6,8 @@ using System.Text.Json;
 
 public class Pictogram
 {
+    private const int firstCustomID = 1000000;
+
     public int id;
     public string image;
     public List<int> Parents;
@@ -96,7 +98,7 @@ public class Pictogram
 
     public int AddNewChild(JSONObject json, object unused, bool save)
     {
-        Pictogram child = new Pictogram(Math.Max(Data.pictograms.Keys.Max(), 999999) + 1, json);
+        Pictogram child = new Pictogram(Math.Max(Data.pictograms.Keys.Max() + 1, firstCustomID), json);
         child.Parents = new List<int> { id };
         child.Children = new List<int>();
         Data.ConnectPictogram(child);
