@@ -34,6 +34,11 @@ public class CustomData
         return Path.Combine(Application.persistentDataPath, "Views");
     }
 
+    private static string ViewPath(string viewID)
+    {
+        return Path.Combine(ViewsPath(), viewID);
+    }
+
     private static T Read<T>(JSONObject json)
     {
         return JsonSerializer.Deserialize<T>(json.ToString());
@@ -52,8 +57,9 @@ public class CustomData
         views.Clear();
         foreach (string id in Read<List<string>>(json["views"]))
         {
-            JSONObject view = new JSONObject(IO.ReadFromFile(Path.Combine(ViewsPath(), id)));
-            views.Add(id, new DataReferenceTree(Path.Combine(ViewsPath(), id), view["name"].str, view["category"].str, view));
+            string path = ViewPath(id);
+            JSONObject view = new JSONObject(IO.ReadFromFile(path));
+            views.Add(id, new DataReferenceTree(path, view["name"].str, view["category"].str, view));
         }
         CurrentView = json["current"].str;
     }
@@ -123,7 +129,7 @@ public class CustomData
     public DataReferenceTree AddNewView(JSONObject json, string name, string category, bool save)
     {
         string id = CommonManager.GetUniqueString();
-        DataReferenceTree view = new DataReferenceTree(Path.Combine(ViewsPath(), id), name, category, json);
+        DataReferenceTree view = new DataReferenceTree(ViewPath(id), name, category, json);
         views.Add(id, view);
         AddViewCategory(category);
         if (save)
@@ -135,7 +141,7 @@ public class CustomData
     {
         if (viewID == CurrentView)
             CurrentView = null;
-        IO.Remove(new List<string> { Path.Combine(ViewsPath(), viewID) });
+        IO.Remove(new List<string> { ViewPath(viewID) });
         return views.Remove(viewID);
     }
 
