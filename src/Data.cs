@@ -434,7 +434,7 @@ public partial class Data : MonoBehaviour
         }
         else
         {
-            Debug.Log(json["Message"]);
+            Debug.Log(json?["Message"]);
             Data.self.actualizationInProgress = false;
             CallbackCall(false);
         }
@@ -912,9 +912,11 @@ public partial class Data : MonoBehaviour
 
                     for (int i = 0; i < filesnames.list.Count; i++)
                     {
-                        if (!string.IsNullOrEmpty(filesnames.list[i].str))
+                        if (!string.IsNullOrEmpty(filesnames.list[i].str) && !auds.ContainsKey(IO.GetFileName(filesnames.list[i].str)))
                         {
-                            string importedFile = Path.Combine(importPath, filesnames.list[i].str);
+                            string importedFile = Path.GetFullPath(Path.Combine(importPath, filesnames.list[i].str));
+                            if (!importedFile.StartsWith(Path.GetFullPath(importPath) + Path.DirectorySeparatorChar))
+                                continue;
 
                             string nName = CommonManager.GetUniqueString() + ".wav";
                             string nPath = Path.Combine(audiosPath, nName);

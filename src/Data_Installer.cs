@@ -14,6 +14,8 @@ public partial class Data : MonoBehaviour
 
         private static string version;
 
+        private static UnityAction pending;
+
         private static string path;
         public static string InstallerPath
         {
@@ -26,7 +28,10 @@ public partial class Data : MonoBehaviour
         public static void DownloadInstaller(string ver, UnityEngine.Events.UnityAction Callback = null, UnityAction<string> logFun = null)
         {
             if (downloading)
+            {
+                pending += Callback;
                 return;
+            }
             else
                 
             version = ver;
@@ -61,6 +66,7 @@ public partial class Data : MonoBehaviour
                 return;
             }
             downloading = true;
+            pending = Callback;
             string url = "http://downloads.example/getins";
             if (TimDemo.IsDemo()){
                 url += "?demo";
@@ -71,7 +77,7 @@ public partial class Data : MonoBehaviour
                 if (success)
                 {
                     File.WriteAllBytes(path, data);
-                    Callback?.Invoke();
+                    pending?.Invoke();
                 }
                 else
                 {

@@ -72,7 +72,7 @@ public class CustomTests
         Directory.CreateDirectory(Path.GetDirectoryName(recording));
         File.WriteAllText(recording, "voice");
         CommandView command = new CommandView(new JSONObject("{\"name\":\"Obiad\",\"commands\":[{\"pictogramID\":" + withImage + ",\"audioPath\":" + JsonSerializer.Serialize(recording)
-            + "},{\"pictogramID\":" + plain + ",\"audioPath\":null},{\"pictogramID\":2,\"audioPath\":null}]}"));
+            + "},{\"pictogramID\":" + plain + ",\"audioPath\":" + JsonSerializer.Serialize(recording) + "},{\"pictogramID\":2,\"audioPath\":null}]}"));
         string package = Path.Combine(folder, "obiad.tim");
         object imported = null;
 
@@ -88,6 +88,7 @@ public class CustomTests
         Assert.Equal(new byte[] { 1, 2, 3 }, Host.ImageOf(copy));
         Assert.Equal("voice", File.ReadAllText(result.commands[0].audioPath));
         Assert.NotEqual(plain, result.commands[1].pictogramID);
+        Assert.Equal(result.commands[0].audioPath, result.commands[1].audioPath);
         Assert.Equal(2, result.commands[2].pictogramID);
         Assert.False(Directory.Exists(Path.Combine(folder, "IMPORT")));
     }

@@ -1,6 +1,10 @@
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using PELVIREX.UI.Dialogs;
 using UnityEngine;
 using Xunit;
@@ -33,6 +37,26 @@ public class StartTests
         Information.ok();
         Assert.True(loaded);
         Assert.Equal(7, Data.pictograms.Count);
+    }
+
+    [Fact]
+    public void FirstStartWithAReplyThatIsNoJsonFails()
+    {
+        TcpListener notJson = new TcpListener(IPAddress.Loopback, 0);
+        notJson.Start();
+        string address = "http://127.0.0.1:" + ((IPEndPoint)notJson.LocalEndpoint).Port;
+        Task.Run(() =>
+        {
+            TcpClient client = notJson.AcceptTcpClient();
+            notJson.Stop();
+            StreamReader request = new StreamReader(client.GetStream());
+            while (request.ReadLine() != "")
+            {
+            }
+            client.GetStream().Write(Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nConnection: close\r\nContent-Length: 18\r\n\r\n<html>Error</html>"));
+        });
+
+        Assert.False(Host.Start(Host.NewFolder(), address));
     }
 
     [Fact]

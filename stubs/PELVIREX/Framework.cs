@@ -18,9 +18,19 @@ namespace PELVIREX
     {
         public delegate object MethodToDo(object argument);
 
+        // the work's failure gives no result
         public static void OperationToDo(MethodToDo method, object argument, ObjectMethod done)
         {
-            done(method(argument));
+            object result = null;
+            try
+            {
+                result = method(argument);
+            }
+            catch (Exception e)
+            {
+                UnityEngine.Debug.Log(e.Message);
+            }
+            done(result);
         }
     }
 
