@@ -32,8 +32,7 @@ public partial class Data : MonoBehaviour
                 pending += Callback;
                 return;
             }
-            else
-                
+
             version = ver;
             path = Path.Combine(Application.persistentDataPath, "Installers");
             if (!Directory.Exists(path))
@@ -111,7 +110,7 @@ public partial class Data : MonoBehaviour
                 ProcessStartInfo info = new ProcessStartInfo(path);
                 info.UseShellExecute = true;
                 info.Verb = "runas";
-                Process p = Process.Start(info);
+                Process.Start(info);
 
                 Application.Quit();
             }
