@@ -490,7 +490,7 @@ public partial class Data : MonoBehaviour
     public void DownloadActualization()
     {
         PopUpYesNo.Create(TextTranslationModule.GetWord("Zakończono pobieranie aktualizacji. Czy zainstalować?"), 
-                            null, (VoidMethod)delegate {
+                            null, delegate {
                                     Data.InstallerWIN.Install();
                             });
     }
