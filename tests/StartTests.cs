@@ -50,7 +50,7 @@ public class StartTests
             TcpClient client = notJson.AcceptTcpClient();
             notJson.Stop();
             StreamReader request = new StreamReader(client.GetStream());
-            while (request.ReadLine() != "")
+            while (!string.IsNullOrEmpty(request.ReadLine()))
             {
             }
             client.GetStream().Write(Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nConnection: close\r\nContent-Length: 18\r\n\r\n<html>Error</html>"));
